@@ -67,7 +67,7 @@ namespace IxviVex
 
         private void actapp_BeforeLogoff(object sender, EventArgs e)
         {
-            ac.RemoveMenuItem(ActUI.URN_ToolsMenu + "/at_DynamicBackgrounds4ACT", null);
+            ac.RemoveMenuItem(ActUI.URN_ToolsMenu + "/atDynamicBackgrounds", null);
         }
         /// <summary>
         /// A change handler is attached for each entity whose mapping list is not null. The layout

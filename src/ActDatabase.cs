@@ -1,5 +1,4 @@
 using Act.Framework;
-using IxviVex.Utils;
 using System;
 using System.Text;
 using static Act.Framework.ActDatabase;

@@ -82,7 +82,7 @@ namespace IxviVex
         {
             // The helper objects each take this library, so they are made only after actfwk and
             // actDB are set.
-            this.Plugin = new Assembly(null);
+            this.Plugin = new Assembly();
             this.actDB = new ActDatabase(this.actfwk);
 
             this.Activities = new Activities(this);

@@ -1,5 +1,5 @@
 using System;
-using System.Windows;
+using System.Windows.Forms;
 using Act.UI;
 using Act.UI.Core;
 using Act.Framework;

@@ -558,7 +558,7 @@ namespace IxviVex
             if (File.Exists(iconFilename))
                 return CreateToolBarButton(urn, toolbarName, text, tooltipText, hasSeparatorOnLeft, System.Drawing.Image.FromFile(iconFilename), displayStyle);
             else
-                return CreateToolBarButton(urn, toolbarName, text, tooltipText, hasSeparatorOnLeft, null, CommandBarControl.ItemDisplayStyle.Text);
+                return CreateToolBarButton(urn, toolbarName, text, tooltipText, hasSeparatorOnLeft, (Image)null, CommandBarControl.ItemDisplayStyle.Text);
         }
 
         public bool CreateToolBarButton(string urn, string toolbarName, string text, string tooltipText, bool hasSeparatorOnLeft = false, Image icon = null, CommandBarControl.ItemDisplayStyle displayStyle = CommandBarControl.ItemDisplayStyle.Text)

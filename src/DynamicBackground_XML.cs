@@ -41,15 +41,15 @@ namespace IxviVex
                                 {
                                     case "Company": // create a new Field object based on this name
                                         map.TriggerField = actLibrary.Companies.getFieldDescriptor(map.TriggerFieldName);
-                                        if (!dynSettings.Company_Triggers.Contains(map.TriggerField)) dynSettings.Company_Triggers.Add(map.TriggerField);
+                                        if (!dynSettings.Company_Triggers.Contains((Act.Framework.Companies.CompanyFieldDescriptor)map.TriggerField)) dynSettings.Company_Triggers.Add((Act.Framework.Companies.CompanyFieldDescriptor)map.TriggerField);
                                         break;
                                     case "Contact": // create a new Field object based on this name
                                         map.TriggerField = actLibrary.Contacts.getFieldDescriptor(map.TriggerFieldName);
-                                        if (!dynSettings.Contact_Triggers.Contains(map.TriggerField)) dynSettings.Contact_Triggers.Add(map.TriggerField);
+                                        if (!dynSettings.Contact_Triggers.Contains((Act.Framework.Contacts.ContactFieldDescriptor)map.TriggerField)) dynSettings.Contact_Triggers.Add((Act.Framework.Contacts.ContactFieldDescriptor)map.TriggerField);
                                         break;
                                     case "Group": // create a new Field object based on this name
                                         map.TriggerField = actLibrary.Groups.getFieldDescriptor(map.TriggerFieldName);
-                                        if (!dynSettings.Group_Triggers.Contains(map.TriggerField)) dynSettings.Group_Triggers.Add(map.TriggerField);
+                                        if (!dynSettings.Group_Triggers.Contains((Act.Framework.Groups.GroupFieldDescriptor)map.TriggerField)) dynSettings.Group_Triggers.Add((Act.Framework.Groups.GroupFieldDescriptor)map.TriggerField);
                                         break;
                                     case "Opportunity": // create a new Field object based on this name
                                         map.TriggerField = actLibrary.Opportunities.getFieldDescriptor(map.TriggerFieldName);

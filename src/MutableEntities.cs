@@ -1084,7 +1084,7 @@ namespace IxviVex
                         // Phone input is cut to 32 characters before it is formatted.
                         if (stringValue.Length > 32)
                             stringValue = stringValue.Substring(0, 32);
-                        phoneFd.SetValue(entity, ac.formatPhone(stringValue, countryName));
+                        phoneFd.SetValue(entity, ac.formatPhone(stringValue, countryName, false));
                         break;
                     case FieldDataType.Integer:
                         if (value is int)

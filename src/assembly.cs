@@ -72,21 +72,21 @@ namespace IxviVex
 
         int getVersion_Major(string versionStr)
         {
-            var parts = versionStr.Split(Convert.ToChar("."), StringSplitOptions.RemoveEmptyEntries);
+            var parts = versionStr.Split(new char[] { Convert.ToChar(".") }, StringSplitOptions.RemoveEmptyEntries);
             if (parts != null && parts.Length > 0) return Convert.ToInt32(parts[0]);
             return 0;
         }
 
         int getVersion_Minor(string versionStr)
         {
-            var parts = versionStr.Split(Convert.ToChar("."), StringSplitOptions.RemoveEmptyEntries);
+            var parts = versionStr.Split(new char[] { Convert.ToChar(".") }, StringSplitOptions.RemoveEmptyEntries);
             if (parts != null && parts.Length > 1) return Convert.ToInt32(parts[1]);
             return 0;
         }
 
         int getVersion_Release(string versionStr)
         {
-            var parts = versionStr.Split(Convert.ToChar("."), StringSplitOptions.RemoveEmptyEntries);
+            var parts = versionStr.Split(new char[] { Convert.ToChar(".") }, StringSplitOptions.RemoveEmptyEntries);
             if (parts != null && parts.Length > 2) return Convert.ToInt32(parts[2]);
             return 0;
         }

@@ -23,7 +23,7 @@ namespace IxviVex.UI
         {
             // The serial number, email address and product id come from the view model bound as
             // DataContext.
-            Registration response = await Registrations.RegisterSerialNumber(((RegisterViewModel)DataContext).emailAddress, ((RegisterViewModel)DataContext).newSerialNumber, ((RegisterViewModel)DataContext).productId);
+            Models.Registration response = await Registrations.RegisterSerialNumber(((RegisterViewModel)DataContext).emailAddress, ((RegisterViewModel)DataContext).newSerialNumber, ((RegisterViewModel)DataContext).productId);
             // A reply counts as success only when it is present and its error text is blank; a
             // null reply shows an empty error box.
             if (response != null && string.IsNullOrWhiteSpace(response.error))
@@ -42,7 +42,7 @@ namespace IxviVex.UI
 
         private async void btnTrial_Click(object sender, RoutedEventArgs e)
         {
-            Registration response = await Registrations.StartTrial(((RegisterViewModel)DataContext).emailAddress, ((RegisterViewModel)DataContext).productId);
+            Models.Registration response = await Registrations.StartTrial(((RegisterViewModel)DataContext).emailAddress, ((RegisterViewModel)DataContext).productId);
             if (response != null && string.IsNullOrWhiteSpace(response.error))
             {
                 ((RegisterViewModel)DataContext).newRegistrationToken = newRegistrationToken = response.token;

@@ -1,0 +1,12 @@
+namespace IxviVex
+{
+    public class Relationships
+    {
+        private ActLibrary ac;
+
+        public Relationships(ActLibrary actLibrary)
+        {
+            ac = actLibrary;
+        }
+    }
+}

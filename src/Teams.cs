@@ -1,0 +1,12 @@
+namespace IxviVex
+{
+    public class Teams
+    {
+        private ActLibrary ac;
+
+        public Teams(ActLibrary actLibrary)
+        {
+            ac = actLibrary;
+        }
+    }
+}
