@@ -180,6 +180,9 @@ namespace Act.Framework.MutableEntities
         internal object Get(string displayName) { object v; return Values.TryGetValue(Field(displayName), out v) ? v : null; }
         internal void Set(string displayName, object value) => Field(displayName).Store(this, value);
 
+        /// <summary>Called after a field's value is stored, before FieldChanged is raised.</summary>
+        internal virtual void Stored(MutableEntityFieldDescriptor field) { }
+
         public void SetRecordManager(User user)
         {
             RecordManager = user;
@@ -268,6 +271,7 @@ namespace Act.Framework.MutableEntities
                 entity.Values.Remove(this);
             else
                 entity.Values[this] = Convert(value);
+            entity.Stored(this);
             entity.Fields.OnFieldChanged(Name);
         }
 

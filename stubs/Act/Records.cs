@@ -28,17 +28,15 @@ namespace Act.Framework.Contacts
     {
         internal Contact(Store store) : base(store, RecordType.Contact) { }
 
-        /// <summary>Setting the full name also sets the first and last names from it.</summary>
-        public string FullName
+        public string FullName { get { return (string)Get("Contact"); } set { Set("Contact", value); } }
+
+        /// <summary>A new full name also sets the first and last names from it.</summary>
+        internal override void Stored(MutableEntityFieldDescriptor field)
         {
-            get { return (string)Get("Contact"); }
-            set
-            {
-                Set("Contact", value);
-                var parts = (value ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                Set("First Name", parts.Length > 1 ? parts[0] : null);
-                Set("Last Name", parts.Length > 0 ? parts[parts.Length - 1] : null);
-            }
+            if (field.DisplayName != "Contact") return;
+            var parts = (FullName ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            Set("First Name", parts.Length > 1 ? parts[0] : null);
+            Set("Last Name", parts.Length > 0 ? parts[parts.Length - 1] : null);
         }
         public string FirstName => (string)Get("First Name");
         public string LastName => (string)Get("Last Name");
