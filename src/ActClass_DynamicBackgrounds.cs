@@ -361,15 +361,13 @@ namespace IxviVex
                             switch (s.Operator)
                             {
                                 case "Equal To":
-                                    // Float and Money values are compared against IntFieldValue
-                                    // here, not against DecimalFieldValue.
-                                    if (thisDecimal == s.IntFieldValue) return s.Colour; break;
+                                    if (thisDecimal == s.DecimalFieldValue) return s.Colour; break;
                                 case "Greater Than":
-                                    if (thisDecimal > s.IntFieldValue) return s.Colour; break;
+                                    if (thisDecimal > s.DecimalFieldValue) return s.Colour; break;
                                 case "Less Than":
-                                    if (thisDecimal < s.IntFieldValue) return s.Colour; break;
+                                    if (thisDecimal < s.DecimalFieldValue) return s.Colour; break;
                                 case "Not Equal To":
-                                    if (thisDecimal != s.IntFieldValue) return s.Colour; break;
+                                    if (thisDecimal != s.DecimalFieldValue) return s.Colour; break;
                             }
                             break;
                         case FieldDataType.Integer:

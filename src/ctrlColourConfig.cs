@@ -43,12 +43,12 @@ namespace IxviVex
             ac = actUI;
             IsSelected = SELECTED;
 
-            cmbField.DataSource = FIELDS;
-            cmbField.DisplayMember = "DisplayName";
-            // Handlers are attached after binding, so binding the data source does not fill the
-            // operator list. Only a later change of selected field does.
+            // Handlers are attached before binding, so binding the data source, which selects the
+            // first field, also fills the operator list for that field.
             cmbField.SelectedIndexChanged += new System.EventHandler(cmbField_SelectedIndexChanged);
             cmbOperator.SelectedIndexChanged += new System.EventHandler(cmbOperator_SelectedIndexChanged);
+            cmbField.DataSource = FIELDS;
+            cmbField.DisplayMember = "DisplayName";
 
             if (MAP != null)
             {

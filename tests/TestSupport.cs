@@ -26,3 +26,73 @@ namespace IxviVex.Tests
         }
     }
 }
+
+namespace IxviVex.Tests
+{
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using System.Windows.Forms;
+    using Act.UI.Core;
+    using Microsoft.Win32;
+
+    /// <summary>
+    /// The add-on as the host program runs it: an install folder recorded in the registry, the
+    /// add-on in its Plugins folder, loaded, and logged on.
+    /// </summary>
+    sealed class AddOnHost : IDisposable
+    {
+        public readonly string InstallPath = Path.Combine(Path.GetTempPath(), "act-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        public readonly ActApplication App = new ActApplication(new ActFramework());
+        public readonly IPlugin Plugin;
+
+        public AddOnHost(string rules = null, bool licensed = false)
+        {
+            File.Delete(ActLibrary.getAppDataFileName("License\\DynamicBackgrounds.at"));
+            Directory.CreateDirectory(InstallPath + "Plugins");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\ACT\Install"))
+                key.SetValue("InstallPath", InstallPath);
+            string addOn = Path.Combine(InstallPath, "Plugins", "IxviVex.DynamicBackgrounds.dll");
+            File.Copy(typeof(ActLibrary).Assembly.Location, addOn);
+            if (rules != null)
+                File.WriteAllText(RulesFile, "<BACKGROUNDS>" + rules + "</BACKGROUNDS>");
+            Plugin = ActHost.Program.LoadPlugin(addOn);
+            Plugin.OnLoad(App);
+            App.LogOn("test-" + Guid.NewGuid(), "tester", "");
+            // Tests begin behind the licence check: they turn it on themselves.
+            if (licensed) Backgrounds.GetType().GetField("validLicense", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Backgrounds, true);
+        }
+
+        public string RulesFile => Path.Combine(InstallPath, "Plugins", "IxviVex.DynamicBackgrounds.xml");
+        public object Backgrounds => Reflection.getMember(Plugin, "bckgrounds");
+        public DynamicBackground_Settings Settings => (DynamicBackground_Settings)Reflection.getMember(Backgrounds, "Settings");
+        public CommandBarControl MenuItem(string urn) => App.Explorer.CommandBarCollection["Connected Menus"].ControlCollection[ActUI.URN_ToolsMenu + urn];
+
+        /// <summary>Runs a menu command that opens a dialog of type T, and works the dialog once it shows.</summary>
+        public void RunDialog<T>(string urn, Action<T> work) where T : Form
+        {
+            Exception failure = null;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                try { work(form); }
+                catch (Exception ex) { failure = ex; }
+                if (form.Visible) form.DialogResult = DialogResult.Cancel;
+            };
+            timer.Start();
+            Xunit.Assert.True(App.RunCommand(ActUI.URN_ToolsMenu + urn));
+            timer.Dispose();
+            if (failure != null) throw new Exception("In the dialog", failure);
+        }
+
+        public void Dispose()
+        {
+            App.LogOff();
+            Plugin.OnUnLoad();
+            Directory.Delete(InstallPath, true);
+        }
+    }
+}

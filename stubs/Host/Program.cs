@@ -11,7 +11,7 @@ using Microsoft.Win32;
 
 namespace ActHost
 {
-    static class Program
+    public static class Program
     {
         [STAThread]
         static void Main()
