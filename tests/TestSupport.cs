@@ -80,7 +80,7 @@ namespace IxviVex.Tests
                 timer.Stop();
                 try { work(form); }
                 catch (Exception ex) { failure = ex; }
-                if (form.Visible) form.DialogResult = DialogResult.Cancel;
+                if (form.DialogResult == DialogResult.None) form.DialogResult = DialogResult.Cancel;
             };
             timer.Start();
             Xunit.Assert.True(App.RunCommand(ActUI.URN_ToolsMenu + urn));
