@@ -260,10 +260,9 @@ namespace IxviVex
                 // changed match.
                 return _filteredfies[_filteredfies.Count - 1].FullName;
             }
-            // Only reached when the exact file exists, and then null is returned rather than its
-            // path; callers get a path only from the wildcard search. The checkstartswith argument
-            // is not read.
-            return null;
+            // Only reached when the exact file exists, and then its path is returned. The
+            // checkstartswith argument is not read.
+            return _exactfilename;
         }
 
         public string getPluginsFileName(string filename)
@@ -486,9 +485,9 @@ namespace IxviVex
 
             DateTime sDateTime = startDateTime;
 
-            // Strictly greater, so an end date exactly one month on is not counted as a whole
-            // month in the loop; it falls through as a fraction of the month's days instead.
-            while (endDateTime > sDateTime.AddMonths(1))
+            // An end date exactly one month on counts as a whole month in the loop, so 1 Jan to
+            // 1 Feb gives 1.
+            while (endDateTime >= sDateTime.AddMonths(1))
             {
                 result++;
                 sDateTime = sDateTime.AddMonths(1);
@@ -989,13 +988,13 @@ namespace IxviVex
                     _ret += " ";
                     continue;
                 }
-                // Each word, including the last, gets a trailing space, and each run of spaces is
-                // rebuilt one for one, so "ab  cd" becomes "Ab  Cd ".
+                // Each word gets a trailing space and each run of spaces is rebuilt one for one;
+                // the space after the last word is dropped, so "ab  cd" becomes "Ab  Cd".
                 _ret += Char.ToUpper(s1[0]);
                 _ret += s1.Substring(1, s1.Length - 1) + " ";
             }
 
-            return _ret;
+            return _ret.Remove(_ret.Length - 1);
         }
         public static string ToInitialCaps(string strText)
         {

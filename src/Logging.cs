@@ -157,11 +157,11 @@ namespace IxviVex
 			}
 			var newText = formatText(text,timestamped);
 			if (storeErrorLog && ErrorLog != null)
-				ErrorLog.AppendLine(text);
+				ErrorLog.AppendLine(newText);
 			if (WriteToConsole)
 				Console.Out.WriteLine("*" + text);
 			if (wtrError != null)
-				wtrError.WriteLine(text);
+				wtrError.WriteLine(newText);
 		}
 
 		public static void Write(string text, bool? timestamped = null, bool? isError = false)
