@@ -637,7 +637,7 @@ namespace IxviVex
                 {
                     // Strings are returned as they are. stringFormat is ignored for them, except
                     // for the phone "#" case below.
-                    if (obj is System.String)
+                    if (obj is System.String && !(fd.ACTFieldType == FieldDataType.PhoneNumber && stringFormat == "#"))
                         return ((System.String)obj);
                     else if (obj is System.DateTime)
                     {
@@ -665,8 +665,7 @@ namespace IxviVex
                     else if (fd.ACTFieldType == FieldDataType.PhoneNumber)
                     {
                         // "#" keeps only the digits. For example "(02) 9555-1234" gives
-                        // "0295551234". Strings have already returned above, so this branch is
-                        // reached only if a phone value is not a string.
+                        // "0295551234".
                         if (stringFormat == "#")
                         {
                             if (obj != null && obj is String)

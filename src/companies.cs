@@ -54,8 +54,10 @@ namespace IxviVex
                         // A record whose field cannot be read is skipped rather than failing the
                         // whole lookup.
                         var idStr = ac.Companies.getField_String(c, fieldName);
-                        if (int.TryParse(idStr, out lastID))
+                        int parsed;
+                        if (int.TryParse(idStr, out parsed))
                         {
+                            lastID = parsed;
                             break;
                         }
                     }

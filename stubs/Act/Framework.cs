@@ -102,7 +102,7 @@ namespace Act.Framework
         public readonly List<User> Sessions = new List<User>();
 
         public readonly ActDatabase ActDatabase;
-        public readonly DatabaseManager DatabaseManager = new DatabaseManager();
+        public readonly DatabaseManager DatabaseManager;
         public readonly UserManager UserManager;
         public readonly Roles.RoleManager RoleManager = new Roles.RoleManager();
         public readonly ContactManager Contacts;
@@ -128,6 +128,7 @@ namespace Act.Framework
             PickLists = new PickLists.PickListManager();
             Schema = new Schema(this);
             ActDatabase = new ActDatabase(this);
+            DatabaseManager = new DatabaseManager(this);
             UserManager = new UserManager(this);
             Contacts = new ContactManager(this);
             Companies = new CompanyManager(this);
@@ -202,10 +203,13 @@ namespace Act.Framework
 
     public class DatabaseManager
     {
+        readonly Store store;
+        internal DatabaseManager(Store store) { this.store = store; }
+
         /// <summary>
-        /// The database can be locked at once unless another lock is pending.
+        /// The database can be locked at once when no other session is open on it.
         /// </summary>
-        public bool CanILockImmediately() => true;
+        public bool CanILockImmediately() => store.Sessions.Count <= 1;
     }
 
     // History filters (Histories.GetHistories)

@@ -261,9 +261,10 @@ namespace Act.Framework.Lookups
                     case OperatorEnum.ooBeforeOrOn: return a.Date <= w.Date;
                 }
             }
-            if ((actual is int || actual is decimal) && wanted is decimal)
+            if ((actual is int || actual is decimal) && (wanted is int || wanted is decimal))
             {
                 actual = Convert.ToDecimal(actual);
+                wanted = Convert.ToDecimal(wanted);
             }
             string text = actual?.ToString() ?? "", wantedText = wanted?.ToString() ?? "";
             int compare = actual == null ? -1 : Values.Comparer.Compare(actual, wanted);
@@ -271,7 +272,7 @@ namespace Act.Framework.Lookups
             {
                 case OperatorEnum.ooContain: return text.IndexOf(wantedText, StringComparison.CurrentCultureIgnoreCase) >= 0;
                 case OperatorEnum.Equals:
-                case OperatorEnum.Equal: return text.Equals(wantedText, StringComparison.CurrentCultureIgnoreCase);
+                case OperatorEnum.Equal: return actual is decimal ? compare == 0 : text.Equals(wantedText, StringComparison.CurrentCultureIgnoreCase);
                 case OperatorEnum.GreaterThan: return actual != null && compare > 0;
                 case OperatorEnum.GreaterThanOrEqual:
                 case OperatorEnum.ooAfterOrOn: return actual != null && compare >= 0;
