@@ -187,7 +187,7 @@ namespace IxviVex
             this.lblStatus.Dock = System.Windows.Forms.DockStyle.Top;
             this.lblStatus.Name = "lblStatus";
             this.lblStatus.Padding = new System.Windows.Forms.Padding(4);
-            this.lblStatus.Size = new System.Drawing.Size(944, 24);
+            this.lblStatus.Size = new System.Drawing.Size(1000, 24);
             this.lblStatus.TabIndex = 0;
             // 
             // flpContact, flpCompany, flpGroup, flpOpportunity
@@ -261,7 +261,7 @@ namespace IxviVex
             // btnOK
             // 
             this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
-            this.btnOK.Location = new System.Drawing.Point(776, 8);
+            this.btnOK.Location = new System.Drawing.Point(832, 8);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(75, 26);
             this.btnOK.Text = "OK";
@@ -271,7 +271,7 @@ namespace IxviVex
             // 
             this.btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.btnCancel.Location = new System.Drawing.Point(857, 8);
+            this.btnCancel.Location = new System.Drawing.Point(913, 8);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(75, 26);
             this.btnCancel.Text = "Cancel";
@@ -286,13 +286,13 @@ namespace IxviVex
             this.pnlButtons.Controls.Add(this.btnCancel);
             this.pnlButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.pnlButtons.Name = "pnlButtons";
-            this.pnlButtons.Size = new System.Drawing.Size(944, 42);
+            this.pnlButtons.Size = new System.Drawing.Size(1000, 42);
             // 
             // frmConfigure
             // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
-            this.ClientSize = new System.Drawing.Size(944, 420);
+            this.ClientSize = new System.Drawing.Size(1000, 420);
             this.Controls.Add(this.tabRecords);
             this.Controls.Add(this.pnlButtons);
             this.Controls.Add(this.lblStatus);
