@@ -141,8 +141,8 @@ namespace IxviVex
                 case "Scheduled With Phone": output = activity.ScheduledWithPhone; break;
                 case "Start Date": output = Converters.ChangeTimezone(activity.OccurTime, myTimezone).ToShortDateString(); break;
                 case "Start Time": output = Converters.ChangeTimezone(activity.OccurTime, myTimezone).ToShortTimeString(); break;
-                case "Time and Duration String": output = activity.TimeAndDurationString; break;
-                case "Type": output = activity.Type.Name; break;
+                case "Time and Duration String": case "Time And Duration String": output = activity.TimeAndDurationString; break;
+                case "Type": case "Activity Type": output = activity.Type.Name; break;
 
                 // "UTC Offset", "Timezone" and "Timezone Fullname" call myTimezone directly, so
                 // they need a non-null zone even though the parameter defaults to null.
@@ -200,14 +200,14 @@ namespace IxviVex
             // if no starting date - return everything from now on
             if (scheduledFrom == null)
             {
-                // With no start date, the query runs from the current moment to the largest SQL
-                // smalldatetime, and scheduledTo is ignored.
+                // With no start date, the query runs from the current moment to scheduledTo, or to
+                // the largest SQL smalldatetime when there is no end date.
                 IActivityFilterCriteria[] filters = (actTypeIds.Count > 0) ?
                     new IActivityFilterCriteria[] { new ActivityInFilterCriteria(new ActivityFieldDescriptor(ActivityField.ActivityTypeId), actTypeIds.ToArray()) } :
                     new IActivityFilterCriteria[] { };
 
                 // Results are sorted by start time, earliest first.
-                return actfwk.Activities.GetActivityList(new ActivitySortCriteria(new ActivityFieldDescriptor(ActivityField.StartTime), ListSortDirection.Ascending), filters, DateTime.Now, actfwk.Activities.MAX_SMALL_DATE_TIME);
+                return actfwk.Activities.GetActivityList(new ActivitySortCriteria(new ActivityFieldDescriptor(ActivityField.StartTime), ListSortDirection.Ascending), filters, DateTime.Now, scheduledTo ?? actfwk.Activities.MAX_SMALL_DATE_TIME);
             }
             // if no ending date...
             else
@@ -263,14 +263,14 @@ namespace IxviVex
                         new ActivityDateFilterCriteria(new ActivityFieldDescriptor(ActivityField.EndTime), endDateStart, endDateEnd)
                     };
 
-            // The calendar window covers only the 24 hours of endDateStart's calendar day. For
-            // example, a range from 3 May 14:00 to 10 May gives a window of 3 May 00:00 to 4 May
-            // 00:00. The third argument, false, is passed as is to the Framework.
+            // The calendar window runs from the start of endDateStart's day to the end of
+            // endDateEnd's day. For example, a range from 3 May 14:00 to 10 May gives a window of
+            // 3 May 00:00 to 11 May 00:00. The third argument, false, is passed as is to the Framework.
             return actfwk.Activities.GetActivitiesForCalendar(
                 filters,
                 activityAccessors,
                 false, 
-                endDateStart.Date, endDateStart.Date.AddHours(24));
+                endDateStart.Date, endDateEnd.Date.AddHours(24));
         }
 
         /// <summary>
@@ -514,9 +514,7 @@ namespace IxviVex
                                                                                       
             _A.Regarding = _Regarding;
             _A.Details = _Details;
-            // Always timeless, whatever _isTimeless holds. The same holds for the opportunity,
-            // location, priority, opportunity-list and group overloads below.
-            _A.IsTimeless = true;
+            _A.IsTimeless = _isTimeless;
             _A.IsAlarmed = _hasAlarm;
             if (_hasAlarm)
                 _A.LeadMinutes = _AlarmLeadMinutes;
@@ -549,7 +547,7 @@ namespace IxviVex
 
             _A.Regarding = _Regarding;
             _A.Details = _Details;
-            _A.IsTimeless = true;
+            _A.IsTimeless = _isTimeless;
             _A.IsAlarmed = _hasAlarm;
             if (_hasAlarm)
                 _A.LeadMinutes = _AlarmLeadMinutes;
@@ -565,7 +563,7 @@ namespace IxviVex
 
             _A.Regarding = _Regarding;
             _A.Details = _Details;
-            _A.IsTimeless = true;
+            _A.IsTimeless = _isTimeless;
             _A.IsAlarmed = _hasAlarm;
             if (_hasAlarm)
                 _A.LeadMinutes = _AlarmLeadMinutes;
@@ -585,7 +583,7 @@ namespace IxviVex
 
             _A.Regarding = _Regarding;
             _A.Details = _Details;
-            _A.IsTimeless = true;
+            _A.IsTimeless = _isTimeless;
             _A.IsAlarmed = _hasAlarm;
             if (_hasAlarm)
                 _A.LeadMinutes = _AlarmLeadMinutes;
@@ -608,7 +606,7 @@ namespace IxviVex
 
             _A.Regarding = _Regarding;
             _A.Details = _Details;
-            _A.IsTimeless = true;
+            _A.IsTimeless = _isTimeless;
             _A.IsAlarmed = _hasAlarm;
             if (_hasAlarm)
                 _A.LeadMinutes = _AlarmLeadMinutes;
@@ -624,7 +622,7 @@ namespace IxviVex
 
             _A.Regarding = _Regarding;
             _A.Details = _Details;
-            _A.IsTimeless = true;
+            _A.IsTimeless = _isTimeless;
             _A.IsAlarmed = _hasAlarm;
             if (_hasAlarm)
                 _A.LeadMinutes = _AlarmLeadMinutes;

@@ -103,10 +103,9 @@ namespace IxviVex
             HistoryList histories = GetContactHistories(_Contact, new List<HistoryType>() { _HistoryType }, _Regarding, _StartTime.Date, _StartTime.Date.AddDays(1));
 
             // Returning null signals that the limit was already reached, so callers must treat
-            // null as "skipped" rather than as a failure to create. Only the presence of any match
-            // is checked, so _DailyLimit never changes the outcome and one history per day is the
-            // effective limit.
-            if (histories != null && histories.Count != 0)
+            // null as "skipped" rather than as a failure to create. A history is still created
+            // while that day's count is below _DailyLimit.
+            if (histories != null && histories.Count >= _DailyLimit)
                 return null;
             else
                 return NewHistory(_HistoryType, _StartTime, _DurationMinutes, _Regarding, _Details, _IsPrivate, _AttachmentFilename, _AttachAsShortcut, actfwk.Contacts.GetContactAsContactList(_Contact), null, null, null, _RecordManagerID);

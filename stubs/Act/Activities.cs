@@ -132,10 +132,21 @@ namespace Act.Framework.Activities
 
         internal void CopyTo(ActivityBase other)
         {
-            foreach (var p in typeof(ActivityBase).GetProperties().Where(p => p.CanWrite && p.Name != "ActivityContacts"))
-                p.SetValue(other, p.GetValue(this));
             other.ActivityId = ActivityId;
             other.Type = Type;
+            other.StartTime = StartTime;
+            other.EndTime = EndTime;
+            other.Regarding = Regarding;
+            other.Details = Details;
+            other.IsTimeless = IsTimeless;
+            other.IsAlarmed = IsAlarmed;
+            other.LeadMinutes = LeadMinutes;
+            other.BannerColor = BannerColor;
+            other.Location = Location;
+            other.Priority = Priority;
+            other.ExternalId = ExternalId;
+            other.IsCleared = IsCleared;
+            other.ActivitySeriesAppliedId = ActivitySeriesAppliedId;
             other.ScheduledForUser = ScheduledForUser;
             other.ScheduledByUser = ScheduledByUser;
             other.Opportunities = Opportunities.ToList();
@@ -374,7 +385,7 @@ namespace Act.Framework.ActivitySeries
     public class ActivitySeries
     {
         internal ActivitySeries(string name) { Name = name; }
-        public Guid ID { get; } = Guid.NewGuid();
+        public Guid ID { get; private set; } = Guid.NewGuid();
         public string Name { get; }
         public ActivitySeriesItemList Items { get; } = new ActivitySeriesItemList();
 
@@ -384,6 +395,19 @@ namespace Act.Framework.ActivitySeries
             var item = new ActivitySeriesItem(type, dayOffset, durationMinutes, regarding);
             Items.Items.Add(item);
             return item;
+        }
+
+        /// <summary>The series as read afresh from the database: changes to the copy are not kept.</summary>
+        internal ActivitySeries Copy()
+        {
+            var copy = new ActivitySeries(Name) { ID = ID };
+            foreach (var i in Items.Items)
+            {
+                var item = copy.AddItem(i.Type, i.DayOffset, i.DurationMinutes, i.Regarding);
+                item.Organizer = i.Organizer;
+                foreach (var c in i.ActivityContacts.Contacts) item.ActivityContacts.Add(c);
+            }
+            return copy;
         }
     }
 
@@ -409,7 +433,7 @@ namespace Act.Framework.ActivitySeries
             return series;
         }
 
-        public ActivitySeriesList GetActivitySeriesTemplates() => new ActivitySeriesList(templates);
+        public ActivitySeriesList GetActivitySeriesTemplates() => new ActivitySeriesList(templates.Select(t => t.Copy()));
         public bool ActivitySeriesNameExists(string name) => templates.Any(t => t.Name == name);
 
         /// <summary>
