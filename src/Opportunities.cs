@@ -188,7 +188,7 @@ namespace IxviVex
         /// <returns></returns>
         public DateTime getProductField_DateTime(OpportunityProduct _OppProduct, string _FieldName)
         {
-            MutableEntityFieldDescriptor fd = getFieldDescriptor(_FieldName);
+            MutableEntityFieldDescriptor fd = getProductFieldDescriptor(_FieldName);
             return getProductField_DateTime(_OppProduct, fd);
         }
 
@@ -377,9 +377,9 @@ namespace IxviVex
         public decimal? getProductField_DecimalN(OpportunityProduct _OppProduct, string _FieldName)
         {
             CustomEntityFieldDescriptor fd = getProductFieldDescriptor(_FieldName);
-            // Goes through the non-nullable overload, so an empty field comes back as zero rather
-            // than null.
-            return getProductField_Decimal(_OppProduct, fd);
+            // An empty field gives null; any other value goes through the non-nullable overload.
+            object val = getProductField(_OppProduct, fd);
+            return (val != DBNull.Value && val != null) ? getProductField_Decimal(_OppProduct, fd) : (decimal?)null;
         }
 
         /// <summary>
@@ -412,9 +412,8 @@ namespace IxviVex
                     else if ((_FieldDescriptor.ACTFieldType == FieldDataType.Decimal || _FieldDescriptor.ACTFieldType == FieldDataType.DecimalCurrency)  && val is decimal)
                         return Convert.ToDecimal(val);
                 }
-                // A DBNull or null value gives zero, not the default. The default is used only
-                // when the descriptor or the product is null.
-                return (val != DBNull.Value && val != null) ? (decimal)val : Decimal.Zero;
+                // A DBNull or null value gives the default, as does a null descriptor or product.
+                return (val != DBNull.Value && val != null) ? (decimal)val : _DefaultValue;
             }
             else
                 return _DefaultValue;
@@ -432,8 +431,7 @@ namespace IxviVex
                     else if ((_FieldDescriptor.ACTFieldType == FieldDataType.Decimal || _FieldDescriptor.ACTFieldType == FieldDataType.DecimalCurrency) && val is decimal)
                         return Convert.ToDecimal(val);
                 }
-                // Same rule as the overload with a default, except a missing descriptor or product
-                // also gives zero.
+                // Same rule as the overload with a default, with zero as the default.
                 return (val != DBNull.Value && val != null) ? (decimal)val : Decimal.Zero;
             }
             else

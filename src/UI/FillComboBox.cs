@@ -46,10 +46,10 @@ namespace IxviVex.UI
             cmb.DisplayMember = "Name";
             cmb.ValueMember = "Val";
 
-            // The items are ListItem objects, so assigning a string here only selects something if
-            // the combo box treats it as equal to one of them.
+            // The items are ListItem objects, equal when their text matches, so this selects the
+            // item shown as selectedValue, e.g. "Sales-Won".
             if (selectedValue != null)
-                cmb.SelectedItem = selectedValue;
+                cmb.SelectedItem = new ListItem(selectedValue, null);
         }
 
         public void FillWith_OpportunityStages(string _ProcessName, ref ComboBox _Cmb, bool _ClearCurrentValues, string _SelectedValue)

@@ -405,14 +405,17 @@ namespace Act.Framework
             Seed(RecordType.Opportunity, "Estimated Close Date", FieldDataType.Date);
             for (int i = 1; i <= 8; i++) Seed(RecordType.Opportunity, "User " + i, FieldDataType.Text, "USER" + i);
 
-            Seed(RecordType.OpportunityProduct, "Name", FieldDataType.String, primary: true);
-            Seed(RecordType.OpportunityProduct, "Item Number", FieldDataType.String, "ITEMNUMBER");
+            Seed(RecordType.OpportunityProduct, "Name", FieldDataType.String, primary: true, size: 128);
+            Seed(RecordType.OpportunityProduct, "Item Number", FieldDataType.String, "ITEMNUMBER", size: 64);
             Seed(RecordType.OpportunityProduct, "Cost", FieldDataType.DecimalCurrency);
             Seed(RecordType.OpportunityProduct, "Price", FieldDataType.DecimalCurrency);
             Seed(RecordType.OpportunityProduct, "Quantity", FieldDataType.Decimal);
             Seed(RecordType.OpportunityProduct, "Discount", FieldDataType.Decimal);
             Seed(RecordType.OpportunityProduct, "Discount Price", FieldDataType.DecimalCurrency, "DISCOUNTPRICE", readOnly: true);
             Seed(RecordType.OpportunityProduct, "Total", FieldDataType.DecimalCurrency, readOnly: true);
+            Seed(RecordType.OpportunityProduct, "Create Date", FieldDataType.DateTime, readOnly: true);
+            Seed(RecordType.OpportunityProduct, "Edit Date", FieldDataType.DateTime, readOnly: true);
+            Seed(RecordType.OpportunityProduct, "Record Manager", FieldDataType.Text, readOnly: true);
         }
 
         MutableEntityFieldDescriptor Seed(RecordType type, string name, FieldDataType dataType, string column = null, bool readOnly = false, bool primary = false, int size = 0, PickList pickList = null)
