@@ -11,14 +11,6 @@ namespace IxviVex.Tests
 {
     public class ActivitiesTests
     {
-        static Contact NewContact(ActLibrary lib, string name)
-        {
-            Contact c = lib.actfwk.Contacts.CreateContact();
-            c.FullName = name;
-            c.Update();
-            return c;
-        }
-
         static Activity Stored(ActLibrary lib, Guid id) => lib.actfwk.Activities.GetActivityInstancesByActivityId(new[] { id }).SingleOrDefault();
 
         static ActivityList AllFor(ActLibrary lib, Contact c) => lib.actfwk.Activities.GetActivitiesForContact(null, null, c);
@@ -28,7 +20,7 @@ namespace IxviVex.Tests
         {
             ActLibrary lib = TestSupport.NewLibrary();
             Activities acts = lib.Activities;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             ActivityType call = acts.GetActivityType("Call");
             Assert.Same(call, acts.GetActivityType(StandardActivityType.Call));
             DateTime start = DateTime.Today.AddDays(2).AddHours(9);
@@ -56,7 +48,7 @@ namespace IxviVex.Tests
         {
             ActLibrary lib = TestSupport.NewLibrary();
             Activities acts = lib.Activities;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             DateTime start = new DateTime(2030, 1, 15, 9, 0, 0);
             var t = acts.schedule_Activity(ann, acts.GetActivityType("Call"), start, 90, "Catch up", "{\\rtf1\\ansi Talk \\b now\\b0\\par}", lib.actfwk.CurrentUser);
             IActivity a = Stored(lib, t.ActivityId);
@@ -84,7 +76,7 @@ namespace IxviVex.Tests
         {
             ActLibrary lib = TestSupport.NewLibrary();
             Activities acts = lib.Activities;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             ActivityType call = acts.GetActivityType("Call"), meeting = acts.GetActivityType(StandardActivityType.Meeting);
             DateTime day = DateTime.Today.AddDays(3).AddHours(10);
             acts.schedule_Activity(ann, call, day, 30, "Soon", "", lib.actfwk.CurrentUser);
@@ -117,7 +109,7 @@ namespace IxviVex.Tests
             Activities acts = lib.Activities;
             var fw = lib.actfwk;
             var me = fw.CurrentUser;
-            Contact ann = NewContact(lib, "Ann Lee"), bo = NewContact(lib, "Bo Ng");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee"), bo = TestSupport.NewContact(lib, "Bo Ng");
             var company = fw.Companies.CreateCompany(); company.Name = "Acme"; company.Update();
             var group = fw.Groups.CreateGroup(); group.Name = "VIP"; group.Update();
             var opp = fw.Opportunities.CreateOpportunity(); opp.Name = "Big deal"; opp.Update();
@@ -159,7 +151,7 @@ namespace IxviVex.Tests
         {
             ActLibrary lib = TestSupport.NewLibrary();
             Activities acts = lib.Activities;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             ActivityType call = acts.GetActivityType("Call"), todo = acts.GetActivityType("To-do");
             DateTime start = DateTime.Today.AddDays(1).AddHours(9);
 
@@ -182,7 +174,7 @@ namespace IxviVex.Tests
             ActLibrary lib = TestSupport.NewLibrary();
             Activities acts = lib.Activities;
             var fw = lib.actfwk;
-            Contact ann = NewContact(lib, "Ann Lee"), bo = NewContact(lib, "Bo Ng");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee"), bo = TestSupport.NewContact(lib, "Bo Ng");
             ContactList both = fw.Contacts.GetContactsByID(null, new[] { ann.ID, bo.ID });
             var series = fw.ActivitySeries.CreateActivitySeriesTemplate("Welcome");
             series.AddItem(acts.GetActivityType("Call"), 0, 30, "Call");

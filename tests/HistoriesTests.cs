@@ -24,14 +24,6 @@ namespace IxviVex.Tests
             return path;
         }
 
-        static Contact NewContact(ActLibrary lib, string name)
-        {
-            Contact c = lib.actfwk.Contacts.CreateContact();
-            c.FullName = name;
-            c.Update();
-            return c;
-        }
-
         static ContactList One(ActLibrary lib, Contact c) => lib.actfwk.Contacts.GetContactAsContactList(c);
 
         [Fact]
@@ -39,7 +31,7 @@ namespace IxviVex.Tests
         {
             ActLibrary lib = TestSupport.NewLibrary();
             Histories hs = lib.Histories;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             HistoryType done = hs.GetDefaultHistoryType(StandardActivityType.Call);
             DateTime start = DateTime.Today.AddHours(10);
 
@@ -83,7 +75,7 @@ namespace IxviVex.Tests
             ActLibrary lib = TestSupport.NewLibrary();
             Histories hs = lib.Histories;
             var fw = lib.actfwk;
-            Contact ann = NewContact(lib, "Ann Lee"), bo = NewContact(lib, "Bo Ng");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee"), bo = TestSupport.NewContact(lib, "Bo Ng");
             var company = fw.Companies.CreateCompany(); company.Name = "Acme"; company.Update();
             ann.SetCompanyLink(company); ann.Update();
             var group = fw.Groups.CreateGroup(); group.Name = "VIP"; group.Update();
@@ -124,7 +116,7 @@ namespace IxviVex.Tests
         {
             ActLibrary lib = TestSupport.NewLibrary();
             Histories hs = lib.Histories;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             HistoryType note = hs.GetHistoryType("Note");
             DateTime day = DateTime.Today.AddDays(-3);
 
@@ -144,7 +136,7 @@ namespace IxviVex.Tests
             ActLibrary lib = TestSupport.NewLibrary();
             Histories hs = lib.Histories;
             var fw = lib.actfwk;
-            Contact ann = NewContact(lib, "Ann Lee");
+            Contact ann = TestSupport.NewContact(lib, "Ann Lee");
             var group = fw.Groups.CreateGroup(); group.Name = "VIP"; group.Update();
             var opp = fw.Opportunities.CreateOpportunity(); opp.Name = "Deal"; opp.Update();
 

@@ -12,14 +12,6 @@ namespace IxviVex.Tests
 {
     public class LibraryFieldsTests
     {
-        static Contact NewContact(ActLibrary lib, string name)
-        {
-            var c = lib.actfwk.Contacts.CreateContact();
-            c.FullName = name;
-            c.Update();
-            return c;
-        }
-
         [Fact]
         public void Record_fields_job_adds_a_field_writes_reads_and_finds_users()
         {
@@ -28,7 +20,7 @@ namespace IxviVex.Tests
             lib.Contacts.addField_Character("Region", 20, dropdownList: regions);
             var ann = lib.actfwk.Users.AddUser("ann", "Ann Lee", lib.actfwk.Roles.Role_Standard);
 
-            var c = NewContact(lib, "Ann Marie Smith");
+            var c = TestSupport.NewContact(lib, "Ann Marie Smith");
             lib.Contacts.setField(c, "Region", "N");
             lib.Contacts.setField(c, "Birth Date", "2024-03-05");
             lib.Contacts.setField(c, "Children", "3");
@@ -78,7 +70,7 @@ namespace IxviVex.Tests
             lib.Contacts.addField_Character("Code", 4);
             lib.Contacts.addField_Character("Must", 10, allowBlank: false);
             lib.Contacts.addField_YesNo("Newsletter", defaultValue: true);
-            var c = NewContact(lib, "Ann Smith");
+            var c = TestSupport.NewContact(lib, "Ann Smith");
 
             lib.Contacts.setField(c, "Code", "  abcdef ");
             Assert.Equal("abcd", lib.Contacts.getField_String(c, "Code"));
@@ -113,7 +105,7 @@ namespace IxviVex.Tests
         {
             var lib = TestSupport.NewLibrary();
             lib.Contacts.addField_Time("Call Time");
-            var c = NewContact(lib, "Ann Smith");
+            var c = TestSupport.NewContact(lib, "Ann Smith");
 
             lib.Contacts.setField(c, "Birth Date", "05/03/2024", "dd/MM/yyyy");
             Assert.Equal(new DateTime(2024, 3, 5), lib.Contacts.getField_DateTimeN(c, "Birth Date"));
@@ -138,7 +130,7 @@ namespace IxviVex.Tests
         {
             var lib = TestSupport.NewLibrary();
             lib.Contacts.addField_Character("Notes", 100);
-            var c = NewContact(lib, "Ann Smith");
+            var c = TestSupport.NewContact(lib, "Ann Smith");
             var notes = lib.Contacts.getFieldDescriptor("Notes");
 
             foreach (var word in new[] { "Yes", "TRUE", "1" })
@@ -181,7 +173,7 @@ namespace IxviVex.Tests
         public void Conditional_writes_follow_blank_and_different_values()
         {
             var lib = TestSupport.NewLibrary();
-            var c = NewContact(lib, "Ann Smith");
+            var c = TestSupport.NewContact(lib, "Ann Smith");
             var title = lib.Contacts.getFieldDescriptor("Title");
 
             Assert.True(lib.Contacts.setField_IfFieldBlank(c, title, "Manager"));

@@ -11,15 +11,6 @@ namespace IxviVex.Tests
 {
     public class LibraryLookupsTests
     {
-        static Contact NewContact(ActLibrary lib, string name, Company company = null)
-        {
-            var c = lib.actfwk.Contacts.CreateContact();
-            c.FullName = name;
-            if (company != null) c.SetCompanyLink(company);
-            c.Update();
-            return c;
-        }
-
         static string[] Names(ContactList list) => list.Select(c => c.FullName).ToArray();
         static string[] Names(CompanyList list) => list.Select(c => c.Name).ToArray();
 
@@ -28,10 +19,10 @@ namespace IxviVex.Tests
         {
             var lib = TestSupport.NewLibrary();
             var acme = lib.Companies.new_Company("Acme");
-            var ann = NewContact(lib, "Ann Smith", acme);
+            var ann = TestSupport.NewContact(lib, "Ann Smith", acme);
             lib.Contacts.setField(ann, "Title", "7");
             ann.Update();
-            NewContact(lib, "Bob Jones");
+            TestSupport.NewContact(lib, "Bob Jones");
 
             Assert.Equal(new[] { "Ann Smith" }, Names(lib.Contacts.lookupContacts("Company", "acme")));
             Assert.Same(ann, lib.Contacts.GetContactBy_Id(ann.ID.ToString()));
@@ -57,9 +48,9 @@ namespace IxviVex.Tests
             var lib = TestSupport.NewLibrary();
             var acme = lib.Companies.new_Company("Acme");
             lib.Companies.new_Company("Birch");
-            var ann = NewContact(lib, "Ann Marie Smith", acme);
-            var bob = NewContact(lib, "Bob Jones");
-            var cara = NewContact(lib, "Cara Smith", acme);
+            var ann = TestSupport.NewContact(lib, "Ann Marie Smith", acme);
+            var bob = TestSupport.NewContact(lib, "Bob Jones");
+            var cara = TestSupport.NewContact(lib, "Cara Smith", acme);
             lib.Contacts.setField(ann, "Children", 2);
             lib.Contacts.setField(bob, "Children", 0);
             lib.Contacts.setField(cara, "Children", 3);
@@ -105,7 +96,7 @@ namespace IxviVex.Tests
         {
             var lib = TestSupport.NewLibrary();
             foreach (var p in new[] { Tuple.Create("Ann", new DateTime(2024, 3, 1)), Tuple.Create("Bob", new DateTime(2024, 3, 5, 10, 0, 0)), Tuple.Create("Cara", new DateTime(2024, 3, 9)) })
-                lib.Contacts.setField(NewContact(lib, p.Item1), "Birth Date", p.Item2);
+                lib.Contacts.setField(TestSupport.NewContact(lib, p.Item1), "Birth Date", p.Item2);
 
             Func<DateTime?, DateTime?, string[]> range = (from, to) => Names(lib.Contacts.lookupContacts_DateRange("Birth Date", from, to));
             Assert.Equal(new[] { "Bob", "Cara" }, range(new DateTime(2024, 3, 5, 12, 0, 0), null));
@@ -138,7 +129,7 @@ namespace IxviVex.Tests
             Assert.Equal("00042", lib.Companies.nextID("Account No", 1000, 5, '0'));
             Assert.Equal("42", lib.Companies.nextID("Account No", 1000, 1, '0'));
 
-            lib.Contacts.setField(NewContact(lib, "Ann Smith"), "Title", "Boss");
+            lib.Contacts.setField(TestSupport.NewContact(lib, "Ann Smith"), "Title", "Boss");
             Assert.Equal("**501", lib.Contacts.nextID("Title", 500, 5, '*'));
         }
 
@@ -146,13 +137,13 @@ namespace IxviVex.Tests
         public void Names_split_into_given_middle_and_last_names()
         {
             var lib = TestSupport.NewLibrary();
-            var ann = NewContact(lib, "Ann Marie Smith");
+            var ann = TestSupport.NewContact(lib, "Ann Marie Smith");
             Assert.Equal("Ann Marie", lib.Contacts.Get_GivenNames(ann));
             Assert.Equal("Marie", lib.Contacts.GetMiddleName(ann));
-            var bob = NewContact(lib, "Bob Jones");
+            var bob = TestSupport.NewContact(lib, "Bob Jones");
             Assert.Equal("Bob", lib.Contacts.Get_GivenNames(bob));
             Assert.Equal("", lib.Contacts.GetMiddleName(bob));
-            var cher = NewContact(lib, "Cher");
+            var cher = TestSupport.NewContact(lib, "Cher");
             Assert.Equal("", lib.Contacts.Get_GivenNames(cher));
             Assert.Equal("", lib.Contacts.GetMiddleName(cher));
             Assert.Equal("", lib.Contacts.Get_GivenNames(lib.actfwk.Contacts.CreateContact()));
@@ -163,8 +154,8 @@ namespace IxviVex.Tests
         {
             var lib = TestSupport.NewLibrary();
             var acme = lib.Companies.new_Company("Acme");
-            var ann = NewContact(lib, "Ann Smith", acme);
-            var bob = NewContact(lib, "Bob Jones");
+            var ann = TestSupport.NewContact(lib, "Ann Smith", acme);
+            var bob = TestSupport.NewContact(lib, "Bob Jones");
 
             Assert.Same(ann, lib.Contacts.GetContactBy_Id(ann.ID));
             Assert.Null(lib.Contacts.GetContactBy_Id(Guid.NewGuid()));

@@ -17,6 +17,16 @@ namespace IxviVex.Tests
             return new ActLibrary(framework);
         }
 
+        /// <summary>A saved contact of that name, linked to the company when one is given.</summary>
+        public static Act.Framework.Contacts.Contact NewContact(ActLibrary lib, string name, Act.Framework.Companies.Company company = null)
+        {
+            var c = lib.actfwk.Contacts.CreateContact();
+            c.FullName = name;
+            if (company != null) c.SetCompanyLink(company);
+            c.Update();
+            return c;
+        }
+
         /// <summary>An application logged on to a new, empty stand-in database, wrapped as add-ons wrap it.</summary>
         public static ActUI NewUI()
         {
