@@ -98,7 +98,12 @@ namespace ActHost
                 item.DropDownItems.Add(MenuItem(sub));
             }
             if (control.SubItems.Length == 0)
-                item.Click += (s, e) => app.RunCommand(control.Command);
+                item.Click += (s, e) =>
+                {
+                    // A command that cannot run here (the WPF Register dialog, under Mono) says why.
+                    try { app.RunCommand(control.Command); }
+                    catch (Exception ex) { MessageBox.Show(ex.Message, control.Text); }
+                };
             return item;
         }
     }
