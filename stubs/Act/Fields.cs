@@ -359,7 +359,7 @@ namespace Act.Framework
             var interests = store.PickLists.CreatePickList("Interests", "");
             foreach (var s in new[] { "Gold", "Silver", "Bronze" }) interests.Items.Add(new PickListItem(s, ""));
 
-            foreach (var type in new[] { RecordType.Contact, RecordType.Company, RecordType.Group, RecordType.Opportunity })
+            foreach (var type in new[] { RecordType.Contact, RecordType.Company, RecordType.Group, RecordType.Opportunity, RecordType.OpportunityProduct })
             {
                 Seed(type, "Create Date", FieldDataType.DateTime, readOnly: true);
                 Seed(type, "Edit Date", FieldDataType.DateTime, readOnly: true);
@@ -413,9 +413,6 @@ namespace Act.Framework
             Seed(RecordType.OpportunityProduct, "Discount", FieldDataType.Decimal);
             Seed(RecordType.OpportunityProduct, "Discount Price", FieldDataType.DecimalCurrency, "DISCOUNTPRICE", readOnly: true);
             Seed(RecordType.OpportunityProduct, "Total", FieldDataType.DecimalCurrency, readOnly: true);
-            Seed(RecordType.OpportunityProduct, "Create Date", FieldDataType.DateTime, readOnly: true);
-            Seed(RecordType.OpportunityProduct, "Edit Date", FieldDataType.DateTime, readOnly: true);
-            Seed(RecordType.OpportunityProduct, "Record Manager", FieldDataType.Text, readOnly: true);
         }
 
         MutableEntityFieldDescriptor Seed(RecordType type, string name, FieldDataType dataType, string column = null, bool readOnly = false, bool primary = false, int size = 0, PickList pickList = null)
