@@ -171,9 +171,8 @@ namespace Act.Framework.Activities
             Update();
             var histories = Manager.Store.Histories;
             var type = histories.GetHistoryTypes(Type, true).FirstOrDefault(t => t.ClearType == HistoryClearType.Completed);
-            var history = histories.CreateHistory(Manager.Store.Contacts.GetContactAsContactList(null), null, null, null, Guid.Empty, type, false, StartTime, EndTime,
+            var history = histories.CreateHistory(new ContactList(ActivityContacts.Contacts), null, null, null, Guid.Empty, type, false, StartTime, EndTime,
                 Regarding, Details, null, ScheduledByUser?.ID ?? Guid.Empty, ScheduledForUser?.ID ?? Guid.Empty);
-            foreach (var c in ActivityContacts.Contacts) history.Contacts.Add(c);
             history.ActivityClearedId = ActivityId;
             history.Update();
             return history;
