@@ -425,12 +425,12 @@ namespace IxviVex
                 DateTime theDate = DateTime.ParseExact(dateStr, theDateFormats, provider, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
                 // Years below 1754 (the earliest date Act accepts) are taken as mistyped two-digit
                 // years and moved into the 2000s using the last two digits. Example: year 0024
-                // becomes "24", then 2024. A year with fewer than three digits throws in
+                // becomes "24", then 2024, and year 999 becomes 2099. A one-digit year throws in
                 // Substring, which the catch turns into null.
                 if (theDate.Year < actMinDate.Year)
                 {
                     // move the year somewhere in the 2000s
-                    int _year = Convert.ToInt32("20" + theDate.Year.ToString().Substring(2));
+                    int _year = Convert.ToInt32("20" + theDate.Year.ToString().Substring(theDate.Year.ToString().Length - 2));
                     theDate = theDate.AddYears(_year - theDate.Year);
                 }
                 return theDate;
@@ -452,7 +452,7 @@ namespace IxviVex
                 if (theDate.Year < actMinDate.Year)
                 {
                     // move the year somewhere in the 2000s
-                    int _year = Convert.ToInt32("20" + theDate.Year.ToString().Substring(2));
+                    int _year = Convert.ToInt32("20" + theDate.Year.ToString().Substring(theDate.Year.ToString().Length - 2));
                     theDate = theDate.AddYears(_year - theDate.Year);
                 }
                 return theDate;

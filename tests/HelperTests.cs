@@ -132,6 +132,11 @@ namespace IxviVex.Tests
             Assert.Equal(christmas, lib.parseDate("20231225", "yyyyMMdd"));
             Assert.Equal(christmas, lib.parseDate("2023-12-25", ""));
             Assert.Null(lib.parseDate("2023-12-25", "yyyyMMdd"));
+            Assert.Equal(new DateTime(2024, 3, 7), lib.parseDate("07-03-0024"));
+            Assert.Equal(new DateTime(2024, 3, 7), lib.parseDate("0024-03-07", "yyyy-MM-dd"));
+            Assert.Equal(new DateTime(2099, 3, 7), lib.parseDate("07-03-0999"));
+            Assert.Null(lib.parseDate("07-03-0001"));
+            Assert.Null(lib.parseDate("0001-03-07", "yyyy-MM-dd"));
 
             Assert.Equal(DateTime.Today.AddHours(14.5), lib.parseTime("2:30 PM"));
             Assert.Equal(DateTime.Today.AddHours(9.25), lib.parseTime("09:15 AM"));
