@@ -192,15 +192,7 @@ namespace Act.Framework.Activities
         }
     }
 
-    public class ActivityList : IEnumerable<Activity>
-    {
-        readonly List<Activity> items;
-        internal ActivityList(IEnumerable<Activity> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public Activity this[int index] => items[index];
-        public IEnumerator<Activity> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class ActivityList : ItemList<Activity> { internal ActivityList(IEnumerable<Activity> items) : base(items) { } }
 
     public class ActivityFieldDescriptor
     {
@@ -410,14 +402,7 @@ namespace Act.Framework.ActivitySeries
         }
     }
 
-    public class ActivitySeriesList : IEnumerable<ActivitySeries>
-    {
-        readonly List<ActivitySeries> items;
-        internal ActivitySeriesList(IEnumerable<ActivitySeries> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public IEnumerator<ActivitySeries> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class ActivitySeriesList : ItemList<ActivitySeries> { internal ActivitySeriesList(IEnumerable<ActivitySeries> items) : base(items) { } }
 
     public class ActivitySeriesManager
     {
@@ -561,15 +546,7 @@ namespace Act.Framework.Histories
         }
     }
 
-    public class HistoryList : IEnumerable<History>
-    {
-        readonly List<History> items;
-        internal HistoryList(IEnumerable<History> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public History this[int index] => items[index];
-        public IEnumerator<History> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class HistoryList : ItemList<History> { internal HistoryList(IEnumerable<History> items) : base(items) { } }
 
     public class HistoryFieldDescriptor
     {

@@ -98,14 +98,7 @@ namespace Act.Framework.Database
         }
     }
 
-    public class FieldDescriptorCollection : IEnumerable<FieldDescriptor>
-    {
-        readonly List<FieldDescriptor> items;
-        internal FieldDescriptorCollection(IEnumerable<FieldDescriptor> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public IEnumerator<FieldDescriptor> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class FieldDescriptorCollection : ItemList<FieldDescriptor> { internal FieldDescriptorCollection(IEnumerable<FieldDescriptor> items) : base(items) { } }
 
     /// <summary>An address block; its fields carry its ID as their VirtualTypeID.</summary>
     public class AddressTemplate

@@ -1,6 +1,7 @@
 // A stand-in for the Act! SDK, written for this project from src's calls: the framework, its
 // logon and the in-memory database behind it. Plain and in memory; only what src uses.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,17 @@ namespace Act.Framework
     public enum FieldNameType { FullyQualifiedName, Alias }
 
     public enum LogonTrack { SqlOnly }
+
+    /// <summary>A read-only list of what a query found; the activity, history, note, field and custom entity lists share it.</summary>
+    public class ItemList<T> : IEnumerable<T>
+    {
+        readonly List<T> items;
+        internal ItemList(IEnumerable<T> items) { this.items = items.ToList(); }
+        public int Count => items.Count;
+        public T this[int index] => items[index];
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
 
     public class NotLoggedOnException : Exception
     {

@@ -190,14 +190,7 @@ namespace Act.Framework.CustomEntities
 {
     public class CustomEntityFieldDescriptor : MutableEntityFieldDescriptor { internal CustomEntityFieldDescriptor() { } }
 
-    public class CustomEntityList<T> : IEnumerable<T>
-    {
-        readonly List<T> items;
-        internal CustomEntityList(IEnumerable<T> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class CustomEntityList<T> : ItemList<T> { internal CustomEntityList(IEnumerable<T> items) : base(items) { } }
 }
 
 namespace Act.Framework.Notes
@@ -248,15 +241,7 @@ namespace Act.Framework.Notes
         public void Update() => manager.Save(this);
     }
 
-    public class NoteList : IEnumerable<Note>
-    {
-        readonly List<Note> items;
-        internal NoteList(IEnumerable<Note> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public Note this[int index] => items[index];
-        public IEnumerator<Note> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class NoteList : ItemList<Note> { internal NoteList(IEnumerable<Note> items) : base(items) { } }
 
     public class NoteManager
     {
