@@ -68,6 +68,15 @@ namespace IxviVex
         private void actapp_BeforeLogoff(object sender, EventArgs e)
         {
             ac.RemoveMenuItem(ActUI.URN_ToolsMenu + "/atDynamicBackgrounds", null);
+            // The next logon makes a new instance, which attaches its own handlers.
+            ac.actapp.BeforeLogoff -= new EventHandler(actapp_BeforeLogoff);
+            ac.actapp.CurrentContactChanged -= new EventHandler(actapp_CurrentContactChanged);
+            ac.actapp.CurrentCompanyChanged -= new EventHandler(actapp_CurrentCompanyChanged);
+            ac.actapp.CurrentGroupChanged -= new EventHandler(actapp_CurrentGroupChanged);
+            ac.actapp.CurrentOpportunityChanged -= new EventHandler(actapp_CurrentOpportunityChanged);
+            ac.actapp.ViewLoaded -= new ViewEventHandler(actapp_ViewLoaded);
+            ac.actapp.ApplicationState.LayoutChanging -= new ActApplicationState.LayoutChangingHandler(ApplicationState_LayoutChanging);
+            ac.actapp.ApplicationState.LayoutLoaded -= new ActApplicationState.LayoutChangeHandler(ApplicationState_LayoutLoaded);
         }
         /// <summary>
         /// A change handler is attached for each entity whose mapping list is not null. The layout
@@ -275,7 +284,7 @@ namespace IxviVex
             MutableEntityFieldDescriptor cfd = ac.Opportunities.getFieldDescriptor(fieldName);
             // A field whose display name is "Stage" is looked up again by the name "Stage", so
             // that it matches the descriptor stored in Opportunity_Triggers.
-            if (cfd.DisplayName == "Stage") cfd = ac.Opportunities.getFieldDescriptor("Stage");
+            if (cfd != null && cfd.DisplayName == "Stage") cfd = ac.Opportunities.getFieldDescriptor("Stage");
             if (cfd != null && Settings != null && Settings.Opportunity_Triggers != null && Settings.Opportunity_Triggers.Contains(cfd) == true)
             {
                 updateBackgroundColour(ac.actapp.ApplicationState.CurrentOpportunity, Opportunity_PanelDetail, Settings.Opportunity_Mappings, DefaultBackgroundColour_Opportunity);
@@ -408,19 +417,18 @@ namespace IxviVex
                                     switch (s.Operator)
                                     {
                                         case "Contains":
-                                            // A rule with an empty value never matches. Because
-                                            // each entry is tested separately, "Does Not Contain"
-                                            // matches as soon as any one entry lacks the text,
-                                            // even if another entry contains it.
+                                            // A rule with an empty value never matches.
+                                            // "Does Not Contain" and "Not Equal To" look at every
+                                            // entry, so they fail when any one entry has the text.
                                             if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue.Contains(triggerVal)) return s.Colour; break;
                                         case "Does Not Contain":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && !triggerValue.Contains(triggerVal)) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(triggerVal) && !Array.Exists(triggerValues, v => v.Contains(triggerVal))) return s.Colour; break;
                                         case "Equal To":
                                             if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue == triggerVal) return s.Colour; break;
                                         case "Ends With":
                                             if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue.EndsWith(triggerVal)) return s.Colour; break;
                                         case "Not Equal To":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue != triggerVal) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(triggerVal) && !Array.Exists(triggerValues, v => v == triggerVal)) return s.Colour; break;
                                         case "Starts With":
                                             if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue.StartsWith(triggerVal)) return s.Colour; break;
                                     }

@@ -33,6 +33,8 @@ namespace IxviVex
 
         private void actapp_BeforeLogoff(object sender, EventArgs e)
         {
+            // AfterLogon attaches the view handler again.
+            actapp.ViewLoaded -= new ViewEventHandler(actapp_ViewLoaded);
             al = null;
         }
 

@@ -120,6 +120,8 @@ namespace IxviVex.Tests
         [InlineData("City", "Starts With", "cer", "Chief Officer", false)]
         [InlineData("City", "Not Equal To", "Dr", "", false)]
         [InlineData("Interests", "Equal To", "silver", "Gold;Silver", true)]
+        [InlineData("Interests", "Does Not Contain", "silv", "Gold;Silver", false)]
+        [InlineData("Interests", "Not Equal To", "silver", "Gold;Silver", false)]
         [InlineData("Do Not Call", "Equal To", "Yes", "true", true)]
         [InlineData("Do Not Call", "Equal To", "Yes", "", false)]
         public void A_rule_matches_by_its_operator_and_the_field_type(string field, string op, string ruleValue, string recordValue, bool matches)

@@ -19,8 +19,15 @@ namespace IxviVex.Tests
                 Assert.Equal("Children", rule.TriggerField.DisplayName);
                 Assert.Equal(System.Drawing.Color.Red, rule.Colour);
 
+                var viewLoaded = typeof(Act.UI.ActApplication).GetField("ViewLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                int handlers = ((System.Delegate)viewLoaded.GetValue(host.App)).GetInvocationList().Length;
                 host.App.LogOff();
                 Assert.Null(host.MenuItem("/atDynamicBackgrounds"));
+
+                // Logging on again adds the menu back, and no view handler twice.
+                host.App.LogOn("again", "tester", "");
+                Assert.Equal("Preferences...", host.MenuItem("/atDynamicBackgrounds/atDBPreferences").Text);
+                Assert.Equal(handlers, ((System.Delegate)viewLoaded.GetValue(host.App)).GetInvocationList().Length);
             }
         }
     }
