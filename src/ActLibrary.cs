@@ -551,10 +551,11 @@ namespace IxviVex
         public static string CleanFilename(string FILENAME)
         {
             string cleanedfilename = "";
-            // Path.GetInvalidPathChars does not include ':', '*', '?' or '\', so those pass
-            // through; '/' is added by hand.
+            // Path.GetInvalidPathChars does not include '/', ':', '*', '?' or '\', so those are
+            // added by hand.
             List<char> InvalidCharacters = new List<char>(Path.GetInvalidPathChars());
             InvalidCharacters.Add('/');
+            InvalidCharacters.AddRange(new char[] { ':', '*', '?', '\\' });
 
             foreach (char c in FILENAME)
             {
@@ -569,6 +570,7 @@ namespace IxviVex
             string cleanedfilename = "";
             List<char> InvalidCharacters = new List<char>(Path.GetInvalidPathChars());
             InvalidCharacters.Add('/');
+            InvalidCharacters.AddRange(new char[] { ':', '*', '?', '\\' });
 
             foreach (char c in FILENAME)
             {
@@ -827,12 +829,13 @@ namespace IxviVex
 
             foreach (char c in STR)
             {
-                // Each '$' starts the value again, so the last dollar amount wins. Characters
-                // after a '$' are never added to STR_WITHOUTDOLLAR, and invalid characters are
-                // skipped instead of ending the value; "$1,200" gives 1200.
+                // Each '$' starts the value and its decimal point again, so the last dollar amount
+                // wins. Characters after a '$' are never added to STR_WITHOUTDOLLAR, and invalid
+                // characters are skipped instead of ending the value; "$1,200" gives 1200.
                 if (c == '$')
                 {
                     _DollarFound = true;
+                    _DecimalFound = false;
                     _DollarValue = "";
                 }
                 else if (_DollarFound)

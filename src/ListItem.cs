@@ -30,7 +30,8 @@ namespace IxviVex
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Taken from the display name, as Equals is, so equal items share a hash code.
+            return Display == null ? 0 : Display.GetHashCode();
         }
 
         public override bool Equals(object obj)

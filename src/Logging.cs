@@ -44,7 +44,8 @@ namespace IxviVex
 		{
 			var baseFilename = Path.GetFileNameWithoutExtension(filename);
 			var extension = Path.GetExtension(filename);
-			var logFilePath = Path.GetDirectoryName(filename);
+			// A bare file name has no folder part, so it is taken from the current folder.
+			var logFilePath = Path.GetDirectoryName(Path.GetFullPath(filename));
 			if (!Directory.Exists(logFilePath))
 				Directory.CreateDirectory(logFilePath);
 			// allow for multiple loads on the same time stamp
@@ -70,7 +71,8 @@ namespace IxviVex
 		{
 			if (!string.IsNullOrWhiteSpace(fileName))
 				SetFilename(fileName);
-			// clean up from any previous logging
+			// clean up from any previous logging, closing its files
+			EndLogging();
 			CurrentLog = new StringBuilder();
 			ErrorLog = new StringBuilder();
 			// Make sure that the folder exists
@@ -152,7 +154,7 @@ namespace IxviVex
 			// Seems some MacroLogging might not set the Error file... so
 			if (wtrError == null && !string.IsNullOrWhiteSpace(ErrorFilename))
 			{
-				wtrError = new StreamWriter(ErrorFilename,false);
+				wtrError = new StreamWriter(ErrorFilename,true);
 				wtrError.AutoFlush = true;
 			}
 			var newText = formatText(text,timestamped);

@@ -74,6 +74,7 @@ namespace IxviVex.Tests
             Assert.Equal("apple fig pear", string.Join(" ", items));
             Assert.Equal(new ListItem("fig", 99), items[1]);
             Assert.NotEqual(new ListItem("Fig", 3), items[1]);
+            Assert.Single(new HashSet<ListItem> { new ListItem("fig", 3), new ListItem("fig", 99) });
         }
 
         [Fact]
@@ -100,6 +101,7 @@ namespace IxviVex.Tests
             Assert.Equal(1200.50m, ActLibrary.ExtractDollarValue(" Fee $1,200.50 due", out rest));
             Assert.Equal("Fee", rest);
             Assert.Equal(4m, ActLibrary.ExtractDollarValue("$3 or $4", out rest));
+            Assert.Equal(2.25m, ActLibrary.ExtractDollarValue("$1.50 or $2.25", out rest));
             Assert.Null(ActLibrary.ExtractDollarValue("plain text ", out rest));
             Assert.Equal("plain text", rest);
         }

@@ -81,6 +81,22 @@ namespace IxviVex.Tests
             Assert.Empty(Directory.GetFiles(dir, "*.Error"));
             Assert.False(File.Exists(oldLog));
             Assert.True(File.Exists(recentLog) && File.Exists(otherLog));
+
+            // Each run of the day adds its errors to the day's error file.
+            for (int run = 1; run <= 2; run++)
+            {
+                Logging.SetFilename(Path.Combine(dir, "daily.log"), true);
+                Logging.StartLogging();
+                Logging.WriteError("run " + run);
+                Logging.EndLogging();
+            }
+            Assert.Equal(2, File.ReadAllLines(Path.ChangeExtension(Logging.Filename, ".Error")).Length);
+
+            // A bare file name logs to the current folder.
+            Logging.StartLogging("bare.log");
+            Logging.EndLogging();
+            Assert.True(File.Exists(Logging.Filename));
+            File.Delete(Logging.Filename);
         }
     }
 }
