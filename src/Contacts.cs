@@ -194,7 +194,7 @@ namespace IxviVex
                 // Dates are passed as text in day/month/year form with a 12-hour clock and AM/PM
                 // marker; the lookup must read them in that form.
                 if (fromDate.HasValue && !toDate.HasValue)
-                    criteria = new Criteria[] { new Criteria(LogicalOperator.And, 0, 0, field, OperatorEnum.ooAfterOrOn, fromDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
+                    criteria = new Criteria[] { new Criteria(LogicalOperator.End, 0, 0, field, OperatorEnum.ooAfterOrOn, fromDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
                 else if (!fromDate.HasValue && toDate.HasValue)
                     criteria = new Criteria[] { new Criteria(LogicalOperator.End, 0, 0, field, OperatorEnum.ooBeforeOrOn, toDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
                 else if (fromDate.HasValue && toDate.HasValue)

@@ -1341,9 +1341,8 @@ namespace IxviVex
         /// </summary>
         public void addField_Currency(string fieldName, bool allowBlank = true, bool isPrimaryField = false, bool generateHistory = false, decimal defaultValue = 0)
         {
-            // allowBlank, isPrimaryField and generateHistory are not passed on here. The field
-            // always uses true/false/false with precision 16,2.
-            addField_Decimal(fieldName, fieldName, FieldDataType.CurrencyAmount, true, false, false, defaultValue, 16, 2, null);
+            // The field always has precision 16,2.
+            addField_Decimal(fieldName, fieldName, FieldDataType.CurrencyAmount, allowBlank, isPrimaryField, generateHistory, defaultValue, 16, 2, null);
         }
 
         /// <summary>
@@ -1385,11 +1384,11 @@ namespace IxviVex
         {
             FieldDescriptor fd = newFieldDescriptor(fieldName, fieldAlias, fieldType, allowBlank, isPrimaryField, generateHistory);
 
-            // Only DecimalNumber receives precision and a default. A CurrencyAmount field from
-            // addField_Currency is saved without them, so defaultValue is not applied.
+            // Only DecimalNumber and CurrencyAmount receive precision and a default.
             switch (fieldType)
             {
                 case FieldDataType.DecimalNumber:
+                case FieldDataType.CurrencyAmount:
                     fd.Attributes[FieldProperty.Precision] = new DecimalPrecisionAttribute(leftPrecision, rightPrecision);
                     fd.Attributes[FieldProperty.DefaultValue] = new DefaultValueAttribute(defaultValue);
                     if (dropdownList != null)

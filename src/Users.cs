@@ -20,12 +20,12 @@ namespace IxviVex
 
 		/// <summary>
 		/// Returns the contact record linked to the given user. When no user is passed it uses the
-		/// framework's current user.
+		/// framework's current user, and gives null when there is none.
 		/// </summary>
 		public Contact GetMyRecord(User user = null)
 		{
 			if (user == null)
-				return GetMyRecord(actfwk.CurrentUser);
+				return actfwk.CurrentUser?.Contact;
 			else
 				return user.Contact;
 		}

@@ -191,14 +191,13 @@ namespace IxviVex
                 // Dates go in as day-first text on a 12-hour clock with the current culture's
                 // AM/PM designator.
                 if (fromDate.HasValue && !toDate.HasValue)
-                    lc = new Criteria[] { new Criteria(LogicalOperator.And, 0, 0, c, OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
+                    lc = new Criteria[] { new Criteria(LogicalOperator.Nothing, 0, 0, c, OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
                 else if (!fromDate.HasValue && toDate.HasValue)
                     lc = new Criteria[] { new Criteria(LogicalOperator.Nothing, 0, 0, c, OperatorEnum.LessThanOrEqual, toDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
                 else if (fromDate.HasValue && toDate.HasValue)
                 {
-                    // On the same calendar day, only an Equals match on fromDate's full time is
-                    // made, and toDate's time is ignored.
-                    if (fromDate.Value.Date == toDate.Value.Date)
+                    // Only when both bounds are the same moment is a single Equals match made.
+                    if (fromDate.Value == toDate.Value)
                         lc = new Criteria[] { new Criteria(LogicalOperator.Nothing, 0, 0, c, OperatorEnum.Equals, fromDate.Value.ToString("dd/MM/yyyy hh:mmtt")) };
                     else
                         lc = new Criteria[] {   new Criteria(LogicalOperator.And, 0, 0, c, OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString("dd/MM/yyyy hh:mmtt")),

@@ -69,6 +69,7 @@ namespace IxviVex.Tests
             var lib = TestSupport.NewLibrary();
             lib.Contacts.addField_Character("Code", 4);
             lib.Contacts.addField_Character("Must", 10, allowBlank: false);
+            lib.Contacts.addField_Currency("Fee", allowBlank: false);
             lib.Contacts.addField_YesNo("Newsletter", defaultValue: true);
             var c = TestSupport.NewContact(lib, "Ann Smith");
 
@@ -79,6 +80,7 @@ namespace IxviVex.Tests
             Assert.True(lib.Contacts.setField(c, must, "kept"));
             Assert.False(lib.Contacts.setField(c, must, ""));
             Assert.Equal("kept", lib.Contacts.getField_String(c, must));
+            Assert.False(lib.Contacts.setField(c, lib.Contacts.getFieldDescriptor("Fee"), ""));
             Assert.False(lib.Contacts.setField(c, lib.Contacts.getFieldDescriptor("Create Date"), DateTime.Now));
 
             lib.Contacts.setField(c, "Children", "$42%");

@@ -113,6 +113,7 @@ namespace IxviVex.Tests
             lib.Companies.setField(lib.Companies.new_Company("Birch"), "Founded", new DateTime(2020, 1, 20));
             Assert.Equal(new[] { "Acme" }, Names(lib.Companies.lookupCompanies_DateRange("Founded", new DateTime(2020, 1, 1), new DateTime(2020, 1, 15))));
             Assert.Equal(new[] { "Birch" }, Names(lib.Companies.lookupCompanies_DateRange("Founded", new DateTime(2020, 1, 20), new DateTime(2020, 1, 20, 23, 0, 0))));
+            Assert.Empty(Names(lib.Companies.lookupCompanies_DateRange("Founded", new DateTime(2020, 1, 20, 1, 0, 0), new DateTime(2020, 1, 20, 23, 0, 0))));
             Assert.Equal(new[] { "Acme" }, Names(lib.Companies.lookupCompanies_DateRange("Founded", null, new DateTime(2020, 1, 10))));
             Assert.Equal(new[] { "Acme", "Birch" }, Names(lib.Companies.getCompanies_EditedAfter(DateTime.Today)));
         }
