@@ -407,11 +407,11 @@ namespace IxviVex
                             // entry of a multi-select value is tested on its own. Example:
                             // "Gold;Silver" with "Equal To" "silver" matches on the second entry.
                             // An empty field yields no entries, so no text rule can match it.
-                            String fieldDataTypeString = (triggerFieldValue != null ? triggerFieldValue.ToString().ToLower() : String.Empty);
-                            String[] triggerValues = fieldDataTypeString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                            String fieldValueText = (triggerFieldValue != null ? triggerFieldValue.ToString().ToLower() : String.Empty);
+                            String[] triggerValues = fieldValueText.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                             if (triggerValues != null && triggerValues.Length > 0)
                             {
-                                String triggerVal = !String.IsNullOrEmpty(s.FieldValue) ? s.FieldValue.ToLower() : s.FieldValue;
+                                String ruleValue = !String.IsNullOrEmpty(s.FieldValue) ? s.FieldValue.ToLower() : s.FieldValue;
                                 foreach (String triggerValue in triggerValues)
                                 {
                                     switch (s.Operator)
@@ -420,17 +420,17 @@ namespace IxviVex
                                             // A rule with an empty value never matches.
                                             // "Does Not Contain" and "Not Equal To" look at every
                                             // entry, so they fail when any one entry has the text.
-                                            if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue.Contains(triggerVal)) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(ruleValue) && !String.IsNullOrEmpty(triggerValue) && triggerValue.Contains(ruleValue)) return s.Colour; break;
                                         case "Does Not Contain":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !Array.Exists(triggerValues, v => v.Contains(triggerVal))) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(ruleValue) && !Array.Exists(triggerValues, v => v.Contains(ruleValue))) return s.Colour; break;
                                         case "Equal To":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue == triggerVal) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(ruleValue) && !String.IsNullOrEmpty(triggerValue) && triggerValue == ruleValue) return s.Colour; break;
                                         case "Ends With":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue.EndsWith(triggerVal)) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(ruleValue) && !String.IsNullOrEmpty(triggerValue) && triggerValue.EndsWith(ruleValue)) return s.Colour; break;
                                         case "Not Equal To":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !Array.Exists(triggerValues, v => v == triggerVal)) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(ruleValue) && !Array.Exists(triggerValues, v => v == ruleValue)) return s.Colour; break;
                                         case "Starts With":
-                                            if (!String.IsNullOrEmpty(triggerVal) && !String.IsNullOrEmpty(triggerValue) && triggerValue.StartsWith(triggerVal)) return s.Colour; break;
+                                            if (!String.IsNullOrEmpty(ruleValue) && !String.IsNullOrEmpty(triggerValue) && triggerValue.StartsWith(ruleValue)) return s.Colour; break;
                                     }
                                 }
                             }
