@@ -563,11 +563,6 @@ namespace IxviVex
 
         public bool CreateToolBarButton(string urn, string toolbarName, string text, string tooltipText, bool hasSeparatorOnLeft = false, Image icon = null, CommandBarControl.ItemDisplayStyle displayStyle = CommandBarControl.ItemDisplayStyle.Text)
         {
-            var dStyle = CommandBarControl.ItemDisplayStyle.Text;
-
-            // The Text default above is always overwritten by the argument.
-            dStyle = displayStyle;
-
             var collection = actapp.Explorer.CommandBarCollection[toolbarName];
 
             // A null result means the toolbar was not found. The existing-URN check done by
@@ -577,7 +572,7 @@ namespace IxviVex
 
             CommandBarButton ToolBarItem_New = new CommandBarButton(text, tooltipText, null,
                 urn, icon, icon,
-                dStyle, hasSeparatorOnLeft);
+                displayStyle, hasSeparatorOnLeft);
 
             collection.ControlCollection.Add(ToolBarItem_New);
             return true;
@@ -743,10 +738,7 @@ namespace IxviVex
             // not expose their TabControl. A view type without that field makes InvokeMember throw
             // MissingFieldException rather than return null, so the null checks in callers only
             // cover a field that is null or not a TabControl.
-            var tabs = type.InvokeMember("Tabs", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, null, view, new object[] { }) as TabControl;
-
-
-            return tabs;
+            return type.InvokeMember("Tabs", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, null, view, new object[] { }) as TabControl;
         }
 
         /// <summary>
@@ -807,8 +799,8 @@ namespace IxviVex
             // Returns the first layout with an exactly matching name. When none matches,
             // default(LayoutFileInfo) is returned, which is null for a class and an empty value
             // for a struct, so callers must check for that.
-            var OutLook = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
-            foreach (var item in OutLook)
+            var layouts = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
+            foreach (var item in layouts)
             {
                 if (item.layoutName == layoutName)
                     return item;

@@ -749,7 +749,7 @@ namespace IxviVex
             ActivityAccessor UserAccessor = actfwk.CalendarDelegates.UserAsDelegationGrantor();
             // A one-element bool array holds false, so the filter keeps activities whose
             // IsCompleted is false.
-            IActivityFilterCriteria[] OpenDocFilter = new IActivityFilterCriteria[] {
+            IActivityFilterCriteria[] OpenActivityFilter = new IActivityFilterCriteria[] {
                 new Act.Framework.Activities.ActivityInFilterCriteria(new ActivityFieldDescriptor(ActivityField.IsCompleted), new bool[1])               // Open Activities Only
             };
             ActivitySortCriteria DateSortCriteria = new ActivitySortCriteria(new ActivityFieldDescriptor(ActivityField.StartDate), ListSortDirection.Ascending);
@@ -758,7 +758,7 @@ namespace IxviVex
             {
                 // FirstInstanceRestriction.None returns every instance of a recurring activity,
                 // not just the first.
-                ActivityList _Activities = actfwk.Activities.GetActivitiesForContact(DateSortCriteria, OpenDocFilter, _C, FirstInstanceRestriction.None);
+                ActivityList _Activities = actfwk.Activities.GetActivitiesForContact(DateSortCriteria, OpenActivityFilter, _C, FirstInstanceRestriction.None);
                 foreach (Activity _A in _Activities)
                 {
                     if (!_A.IsCleared)
@@ -777,14 +777,14 @@ namespace IxviVex
         public void clear_ActivitySeriesActivities(Act.Framework.Contacts.ContactList _Contacts, string _SeriesID)
         {
             ActivityAccessor UserAccessor = actfwk.CalendarDelegates.UserAsDelegationGrantor();
-            IActivityFilterCriteria[] OpenDocFilter = new IActivityFilterCriteria[] {
+            IActivityFilterCriteria[] OpenActivityFilter = new IActivityFilterCriteria[] {
                 new Act.Framework.Activities.ActivityInFilterCriteria(new ActivityFieldDescriptor(ActivityField.IsCompleted), new bool[1])               // Open Activities Only
             };
             ActivitySortCriteria DateSortCriteria = new ActivitySortCriteria(new ActivityFieldDescriptor(ActivityField.StartDate), ListSortDirection.Ascending);
 
             foreach (Contact _C in _Contacts)
             {
-                ActivityList _Activities = actfwk.Activities.GetActivitiesForContact(DateSortCriteria, OpenDocFilter, _C, FirstInstanceRestriction.None);
+                ActivityList _Activities = actfwk.Activities.GetActivitiesForContact(DateSortCriteria, OpenActivityFilter, _C, FirstInstanceRestriction.None);
                 foreach (Activity _A in _Activities)
                 {
                     if (!_A.IsCleared)

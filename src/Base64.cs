@@ -11,9 +11,9 @@ namespace IxviVex
         /// </summary>
         public static string Encode(string Text)
         {
-            byte[] ustring = Encoding.ASCII.GetBytes(Text);
+            byte[] bytes = Encoding.ASCII.GetBytes(Text);
 
-            return Convert.ToBase64String(ustring);
+            return Convert.ToBase64String(bytes);
         }
 
         public static string Decode(string Base64Text)

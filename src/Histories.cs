@@ -249,10 +249,9 @@ namespace IxviVex
 
         public History getHistory_ByID(Guid _HistoryID)
         {
-            // GetHistoryByID is called by name through reflection; if it is missing or returns
-            // something else, the cast yields null.
-            object obj = Reflection.invokeMethod(act.actfwk.Histories, "GetHistoryByID", new Object[] { _HistoryID });
-            return obj as History;
+            // GetHistoryByID is called by name through reflection, which throws when there is no
+            // such method; a result that is not a History gives null.
+            return Reflection.invokeMethod(act.actfwk.Histories, "GetHistoryByID", new Object[] { _HistoryID }) as History;
         }
 
 
@@ -542,9 +541,9 @@ namespace IxviVex
             return GetContactHistories(_Contact, new List<HistoryType>() { GetHistoryType("Library Document") });
         }
 
-        public HistoryList GetLibraryDocuments(Company _Group, AggregationType _AggregationType = AggregationType.All)
+        public HistoryList GetLibraryDocuments(Company _Company, AggregationType _AggregationType = AggregationType.All)
         {
-            return GetCompanyHistories(_Group, _AggregationType, new List<HistoryType>() { GetHistoryType("Library Document") });
+            return GetCompanyHistories(_Company, _AggregationType, new List<HistoryType>() { GetHistoryType("Library Document") });
         }
 
         public HistoryList GetLibraryDocuments(Group _Group, AggregationType _AggregationType = AggregationType.All)
