@@ -1079,8 +1079,8 @@ namespace IxviVex
 
         public static decimal MRound(decimal _Value, decimal _Multiple)
         {
-            // Math.Round with no mode rounds halves to even, so MRound(7.5, 5) gives 5, not 10:
-            // 7.5/5 = 1.5 rounds to 2, but MRound(12.5, 5) is 2.5, which rounds to 2 and gives 10.
+            // Math.Round with no mode rounds halves to even: MRound(7.5, 5) is 1.5, which rounds
+            // to 2 and gives 10, and MRound(12.5, 5) is 2.5, which also rounds to 2 and gives 10.
             // A zero multiple throws DivideByZeroException.
             return Math.Round(_Value / _Multiple, 0) * _Multiple;
         }

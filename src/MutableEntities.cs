@@ -275,47 +275,36 @@ namespace IxviVex
         /// </summary>
         private MutableEntityFieldDescriptor[] getFieldDescriptors(RecordType type)
         {
-            MutableEntityFieldDescriptor[] fds;
             switch (type)
             {
                 case RecordType.Company:
-                    fds = actfwk.Companies.GetCompanyFieldDescriptors();
-                    return fds;
+                    return actfwk.Companies.GetCompanyFieldDescriptors();
                 case RecordType.Contact:
-                    fds = actfwk.Contacts.GetContactFieldDescriptors();
-                    return fds;
+                    return actfwk.Contacts.GetContactFieldDescriptors();
                 case RecordType.Group:
-                    fds = actfwk.Groups.GetGroupFieldDescriptors();
-                    return fds;
+                    return actfwk.Groups.GetGroupFieldDescriptors();
                 case RecordType.Opportunity:
                     return actfwk.Opportunities.GetMutableEntityFieldDescriptors();
                 case RecordType.OpportunityProduct:
-                    fds = actfwk.Products.OpportunityProductManager.GetCustomEntityFieldDescriptors();
-                    return fds;
+                    return actfwk.Products.OpportunityProductManager.GetCustomEntityFieldDescriptors();
                 default:
                     return null;
             }
         }
         public MutableEntityFieldDescriptor[] getFieldDescriptors(FieldDataType[] fieldDataTypes)
         {
-            MutableEntityFieldDescriptor[] fds;
             switch (recordType)
             {
                 case RecordType.Company:
-                    fds = actfwk.Companies.GetCompanyFieldDescriptors(fieldDataTypes);
-                    return fds;
+                    return actfwk.Companies.GetCompanyFieldDescriptors(fieldDataTypes);
                 case RecordType.Contact:
-                    fds = actfwk.Contacts.GetContactFieldDescriptors(fieldDataTypes);
-                    return fds;
+                    return actfwk.Contacts.GetContactFieldDescriptors(fieldDataTypes);
                 case RecordType.Group:
-                    fds = actfwk.Groups.GetGroupFieldDescriptors(fieldDataTypes);
-                    return fds;
+                    return actfwk.Groups.GetGroupFieldDescriptors(fieldDataTypes);
                 case RecordType.Opportunity:
-                    fds = actfwk.Opportunities.GetOpportunityFieldDescriptors(fieldDataTypes);
-                    return fds;
+                    return actfwk.Opportunities.GetOpportunityFieldDescriptors(fieldDataTypes);
                 case RecordType.OpportunityProduct:
-                    fds = actfwk.Products.OpportunityProductManager.GetCustomEntityFieldDescriptors(fieldDataTypes);
-                    return fds;
+                    return actfwk.Products.OpportunityProductManager.GetCustomEntityFieldDescriptors(fieldDataTypes);
                 default:
                     return null;
             }
