@@ -548,26 +548,12 @@ namespace IxviVex
         {
             return (count == 1 ? singleSuffix : puralSuffix);
         }
-        public static string CleanFilename(string FILENAME)
+        public static string CleanFilename(string FILENAME) => CleanFilename(FILENAME, null);
+        public static string CleanFilename(string FILENAME, string REPLACE_CHAR)
         {
             string cleanedfilename = "";
             // Path.GetInvalidPathChars does not include '/', ':', '*', '?' or '\', so those are
             // added by hand.
-            List<char> InvalidCharacters = new List<char>(Path.GetInvalidPathChars());
-            InvalidCharacters.Add('/');
-            InvalidCharacters.AddRange(new char[] { ':', '*', '?', '\\' });
-
-            foreach (char c in FILENAME)
-            {
-                if (!InvalidCharacters.Contains(c))
-                    cleanedfilename += c;
-            }
-
-            return cleanedfilename;
-        }
-        public static string CleanFilename(string FILENAME, string REPLACE_CHAR)
-        {
-            string cleanedfilename = "";
             List<char> InvalidCharacters = new List<char>(Path.GetInvalidPathChars());
             InvalidCharacters.Add('/');
             InvalidCharacters.AddRange(new char[] { ':', '*', '?', '\\' });
